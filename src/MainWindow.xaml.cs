@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using Microsoft.Win32;
+using Localization = BelsaRen.Common.Localization;
 
 namespace BelsaRen
 {
