@@ -230,6 +230,7 @@ namespace BelsaRen
                 _isDeployingWebView2 = false;
                 FinderUtils.SendDownloadFailedEventAsync("Downloading WebView2 failed: " + e.Error.Message);
                 Log.Error("Downloading WebView2 Runtime failed", e.Error);
+                _manualResetEvent.Set();
                 return;
             }
 
