@@ -113,6 +113,7 @@ namespace BelsaRen
 
             progressBar.IsIndeterminate = false;
             progressBar.Value = progressBar.Minimum;
+            _startedAt = default(DateTime);
             progressBar.Foreground = Application.Current.Resources["Brushes.ThemeAccent"] as System.Windows.Media.Brush;
 
             var downloadUrl = useHttps ? _downloadUrl : _downloadUrl.Replace("https", "http"); // Enable HTTP support #99
@@ -195,6 +196,9 @@ namespace BelsaRen
         {
             using (_webClient)
             {
+                // A retry or the HTTP fallback comes here again, so each handler is added only once.
+                _webClient.DownloadProgressChanged -= DownloadProgressChanged;
+                _webClient.DownloadFileCompleted -= DownloadInstallFileCompleted;
                 _webClient.DownloadProgressChanged += DownloadProgressChanged;
                 _webClient.DownloadFileCompleted += DownloadInstallFileCompleted;
                 _webClient.DownloadFileAsync(url, targetFilePath);
@@ -324,6 +328,12 @@ namespace BelsaRen
 
                 _downloadStopwatch.Stop();
                 FinderUtils.SendInstallFailEventAsync(_downloadStopwatch.Elapsed.TotalSeconds, 0, "Unable to verify signature.");
+
+                // For silence mode
+                if (Config.IsSilence)
+                {
+                    this.Dispatcher.Invoke(Close);
+                }
                 return;
             }
 
@@ -612,8 +622,10 @@ namespace BelsaRen
                     return;
                 }
 
-                Process p = Process.Start(target);
-                p.WaitForExit(3000);
+                using (Process p = Process.Start(target))
+                {
+                    p.WaitForExit(3000);
+                }
 
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
