@@ -5,6 +5,7 @@ using System.Management;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BelsaRen.Utils;
@@ -38,6 +39,10 @@ namespace BelsaRen.Finder
 
         private const string EmptySmBiosUuid = @"00000000-0000-0000-0000-000000000000";
 
+        private const int MaxRetryCount = 3;
+
+        private const int RetryDelayMilliseconds = 1000;
+
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(FinderSender));
         
         /// <summary>
@@ -60,19 +65,20 @@ namespace BelsaRen.Finder
 
         #region Public methods
 
-        public static void SendEventAsync(FinderEvent finderEvent)
+        public static void SendEventAsync(FinderEvent finderEvent, int retryCount = 0)
         {
             var finderMessage = GetFinderMessage(finderEvent);
 
             try
             {
-                // Only a 429 answer causes another attempt, with the same event. Transport
-                // failures are logged here and not retried.
+                // Only a 429 answer causes another attempt, with the same event, after a pause and
+                // at most MaxRetryCount times. Transport failures are logged here and not retried.
                 if (!SendMessage(finderMessage, out var needRetry))
                 {
-                    if (needRetry)
+                    if (needRetry && retryCount < MaxRetryCount)
                     {
-                        SendEventAsync(finderEvent);
+                        Thread.Sleep(RetryDelayMilliseconds);
+                        SendEventAsync(finderEvent, retryCount + 1);
                     }
                 }
             }
@@ -140,6 +146,12 @@ namespace BelsaRen.Finder
             }
 
             var responseCode = (int)response.StatusCode;
+            if (responseCode != 200)
+            {
+                // Only a 200 answer's body is read, which closes the response; any other answer is
+                // closed here, so its connection is released.
+                response.Close();
+            }
 
             switch (responseCode)
             {
