@@ -79,12 +79,20 @@ namespace BelsaRen.Utils
                 {
                     // Blocks the caller until 7za exits, with no timeout.
                     process.WaitForExit();
+
+                    // 7-Zip exits with 1 on a warning, such as a locked file left out, and with 2 or
+                    // more on a fatal error.
+                    if (process.ExitCode > 1)
+                    {
+                        throw new Exception("7za.exe exited with code " + process.ExitCode + ".");
+                    }
                 }
 
             }
             catch (Exception e)
             {
                 log.Warn("Failed to process 7za.exe. Command is " + command + ".", e);
+                throw;
             }
         }
 
