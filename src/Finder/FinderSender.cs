@@ -65,7 +65,7 @@ namespace BelsaRen.Finder
 
         #region Public methods
 
-        public static void SendEventAsync(FinderEvent finderEvent, int retryCount = 0)
+        public static void SendEvent(FinderEvent finderEvent, int retryCount = 0)
         {
             var finderMessage = GetFinderMessage(finderEvent);
 
@@ -78,7 +78,7 @@ namespace BelsaRen.Finder
                     if (needRetry && retryCount < MaxRetryCount)
                     {
                         Thread.Sleep(RetryDelayMilliseconds);
-                        SendEventAsync(finderEvent, retryCount + 1);
+                        SendEvent(finderEvent, retryCount + 1);
                     }
                 }
             }

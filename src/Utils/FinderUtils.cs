@@ -45,7 +45,7 @@ namespace BelsaRen.Utils
                 LocalTimeMs = DateTimeOffset.Now.ToUnixTimeMilliseconds()
             };
 
-            ThreadPool.QueueUserWorkItem(_ => FinderSender.SendEventAsync(finderEvent));
+            ThreadPool.QueueUserWorkItem(_ => FinderSender.SendEvent(finderEvent));
         }
     }
 }
