@@ -36,7 +36,7 @@ namespace BelsaRen
 
         private readonly InstallerWebClient _webClient = new InstallerWebClient();
         private DownloadService _downloader = new DownloadService();
-        private ManualResetEvent _manualResetEvent = new ManualResetEvent(false);
+        private ManualResetEvent _webView2DeploymentFinished = new ManualResetEvent(false);
         private Stopwatch _downloadStopwatch = new Stopwatch();
         private Stopwatch _installStopwatch = new Stopwatch();
         private Stopwatch _webView2DownloadStopwatch = new Stopwatch();
@@ -149,7 +149,7 @@ namespace BelsaRen
             {
                 _webView2DownloadStopwatch.Stop();
                 _isDeployingWebView2 = false;
-                _manualResetEvent.Set();
+                _webView2DeploymentFinished.Set();
                 return;
             }
 
@@ -234,7 +234,7 @@ namespace BelsaRen
                 _isDeployingWebView2 = false;
                 FinderUtils.SendDownloadFailedEventAsync("Downloading WebView2 failed: " + e.Error.Message);
                 Log.Error("Downloading WebView2 Runtime failed", e.Error);
-                _manualResetEvent.Set();
+                _webView2DeploymentFinished.Set();
                 return;
             }
 
@@ -451,7 +451,7 @@ namespace BelsaRen
 
                         if (_shouldDeployWebView2)
                         {
-                            _manualResetEvent.WaitOne();
+                            _webView2DeploymentFinished.WaitOne();
                         }
 
                         FinderUtils.SendInstallSuccessEventAsync(Math.Max(_downloadStopwatch.Elapsed.TotalSeconds, _webView2DownloadStopwatch.Elapsed.TotalSeconds), _installStopwatch.Elapsed.TotalSeconds);
@@ -496,7 +496,7 @@ namespace BelsaRen
 
                 if (_shouldDeployWebView2)
                 {
-                    _manualResetEvent.WaitOne();
+                    _webView2DeploymentFinished.WaitOne();
                 }
 
                 FinderUtils.SendInstallFailEventAsync(Math.Max(_downloadStopwatch.Elapsed.TotalSeconds, _webView2DownloadStopwatch.Elapsed.TotalSeconds), _installStopwatch.Elapsed.TotalSeconds, ex.Message);
@@ -537,7 +537,7 @@ namespace BelsaRen
             finally
             {
                 _isDeployingWebView2 = false;
-                _manualResetEvent.Set();
+                _webView2DeploymentFinished.Set();
             }
         }
 
