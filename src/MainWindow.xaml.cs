@@ -323,7 +323,7 @@ namespace BelsaRen
         {
             if (e.Error != null)
             {
-                DisplayErrorStatus(string.Format(Localization.UnableVerifySignature));
+                DisplayErrorStatus(Localization.UnableVerifySignature);
                 Log.Warn("Unable to verify signature", e.Error);
 
                 _downloadStopwatch.Stop();
@@ -349,7 +349,7 @@ namespace BelsaRen
             }
             else
             {
-                DisplayErrorStatus(string.Format(Localization.SignatureNotValid));
+                DisplayErrorStatus(Localization.SignatureNotValid);
                 Log.Warn("The downloaded file does not have a valid signature.");
 
                 _downloadStopwatch.Stop();
@@ -585,10 +585,9 @@ namespace BelsaRen
 
         public static void OpenPathInExplorer(string targetPath)
         {
-            string arguments = "/select, \"" + targetPath + "\"";
             Process.Start(new ProcessStartInfo()
             {
-                Arguments = arguments,
+                Arguments = "/select, \"" + targetPath + "\"",
                 FileName = "explorer.exe",
                 UseShellExecute = false,
                 ErrorDialog = true,
@@ -600,8 +599,8 @@ namespace BelsaRen
         {
             try
             {
-                string exePath = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles), "RenleniaAiWriter", "RenleniaAiWriter.exe");
-                string exePathX86 = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86), "RenleniaAiWriter", "RenleniaAiWriter.exe");
+                string exePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "RenleniaAiWriter", "RenleniaAiWriter.exe");
+                string exePathX86 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "RenleniaAiWriter", "RenleniaAiWriter.exe");
                 var customExecutablePath = Path.Combine(_customLocation, "RenleniaAiWriter.exe");
 
                 var target = string.Empty;
@@ -733,8 +732,7 @@ namespace BelsaRen
 
         private void action_btn_Click(object sender, EventArgs e)
         {
-            var tag = btnAction.Tag;
-            if (tag is ActionType type)
+            if (btnAction.Tag is ActionType type)
             {
                 switch (type)
                 {

@@ -33,8 +33,7 @@ namespace BelsaRen.Utils
                 using (var managementObject = new ManagementObject(query))
                 {
                     managementObject.Get();
-                    var value = managementObject["ParentProcessId"];
-                    var ppid = Convert.ToInt32(value);
+                    var ppid = Convert.ToInt32(managementObject["ParentProcessId"]);
                     // Throws if the parent has already exited, and the catch below then yields
                     // null.
                     return Process.GetProcessById(ppid);

@@ -118,12 +118,10 @@ namespace BelsaRen.Utils
                 // A version counts only if the executable exists somewhere under the registered
                 // location. A missing or unreadable directory throws and yields empty. The pattern
                 // also matches any file name ending in msedgewebview2.exe.
-                var webview2Exe = Directory
+                if (Directory
                     .EnumerateFiles(location.ToString(), "*msedgewebview2.exe",
                         SearchOption.AllDirectories)
-                    .Any();
-
-                if (webview2Exe)
+                    .Any())
                 {
                     return version.ToString();
                 }
